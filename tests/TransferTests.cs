@@ -41,10 +41,10 @@ namespace HPUpdateTool.Tests
             return path;
         }
 
-        private static Window Connected(Device device, string model = "CP60 CE")
+        private static Window Connected()
         {
             Window window = new Window();
-            Window.Wait(() => window.Get(() => window.Control<Label>("targetLabel").Text) == model);
+            Window.Wait(() => window.Get(() => window.Control<Label>("targetLabel").Text) == "CP60 CE");
             return window;
         }
 
@@ -61,16 +61,15 @@ namespace HPUpdateTool.Tests
         public void SendsCabWithAndWithoutBackground()
         {
             using (Device device = new Device())
-            using (Window window = Connected(device))
+            using (Window window = Connected())
             {
-                string cab = PcFile(device, "Image.cab", Bytes(8000000, 1));
-                window.Update(cab, "");
-                // The bar is read as often as the UI thread answers, between the transfer's own updates.
+                string cab = PcFile(device, "Image.cab", Bytes(1000000, 1));
+                ProgressBar bar = window.Control<ProgressBar>("update_progressBar");
                 bool moved = false;
-                for (DateTime end = DateTime.Now.AddSeconds(20); window.Status != "Transfer Complete" && DateTime.Now < end; )
-                    moved |= window.Get(() => window.Control<ProgressBar>("update_progressBar").Value) > 0;
-                Assert.True(moved);
+                window.Do(() => bar.Invalidated += (sender, e) => moved |= bar.Value > 0);
+                window.Update(cab, "");
                 Complete(window);
+                Assert.True(moved);
                 Assert.Equal(File.ReadAllBytes(cab), File.ReadAllBytes(device.PathOf(@"\CAB\Default\Image.cab")));
                 Assert.Equal(new[] { "Unlock.exe MOUNT CAB", "Unlock.exe UNMOUNT CAB" }, device.Processes);
 
@@ -91,7 +90,7 @@ namespace HPUpdateTool.Tests
         public void SendsPackageForTheConnectedModel()
         {
             using (Device device = new Device())
-            using (Window window = Connected(device))
+            using (Window window = Connected())
             {
                 string package = Package(device, "Image.clh", "HP-C.1.60.0");
                 string background = PcFile(device, "bg.png", Bytes(5000, 3));
@@ -109,7 +108,7 @@ namespace HPUpdateTool.Tests
         public void RefusesPackageForAnotherModel()
         {
             using (Device device = new Device())
-            using (Window window = Connected(device))
+            using (Window window = Connected())
             {
                 window.Update(Package(device, "Taurus.zip", "HP-C.1.97.0"), "");
                 Window.Wait(() => window.Status == "Unavailable Packages");
@@ -123,7 +122,7 @@ namespace HPUpdateTool.Tests
         public void SendsBackgroundOnly()
         {
             using (Device device = new Device())
-            using (Window window = Connected(device))
+            using (Window window = Connected())
             {
                 string background = PcFile(device, "bg.bmp", Bytes(5000, 3));
                 window.Update("", background);
@@ -139,7 +138,7 @@ namespace HPUpdateTool.Tests
         public void RefusesMistakes()
         {
             using (Device device = new Device())
-            using (Window window = Connected(device))
+            using (Window window = Connected())
             {
                 CheckBox image = window.Control<CheckBox>("image_checkBox");
                 CheckBox png = window.Control<CheckBox>("png_checkBox");
@@ -170,7 +169,7 @@ namespace HPUpdateTool.Tests
         public void BatchModeUpdatesEachNewDevice()
         {
             using (Device device = new Device())
-            using (Window window = Connected(device))
+            using (Window window = Connected())
             {
                 string cab = PcFile(device, "Image.cab", Bytes(1000, 1));
                 CheckBox batch = window.Control<CheckBox>("batch_checkBox");
