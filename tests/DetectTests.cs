@@ -14,26 +14,25 @@ namespace HPUpdateTool.Tests
             using (Device device = new Device())
             using (Window window = new Window())
             {
-                Label target = window.Control<Label>("targetLabel");
                 Button update = window.Control<Button>("imageUpdate_button");
-                Window.Wait(() => window.Get(() => target.Text) == "CP60 CE");
+                Window.Wait(() => window.Target == "CP60 CE");
                 Assert.True(window.Get(() => update.Enabled));
 
                 device.Plug(Device.TaurusCE);
-                Window.Wait(() => window.Get(() => target.Text) == "CPT9700 CE");
+                Window.Wait(() => window.Target == "CPT9700 CE");
                 device.Plug(Device.Mobile, "CP60");
-                Window.Wait(() => window.Get(() => target.Text) == "CP60 MOBILE");
+                Window.Wait(() => window.Target == "CP60 MOBILE");
                 device.Plug(Device.Mobile, "CPT9700");
-                Window.Wait(() => window.Get(() => target.Text) == "CPT9700 MOBILE");
+                Window.Wait(() => window.Target == "CPT9700 MOBILE");
                 // The comparison is exact and case-sensitive.
                 device.Plug(Device.CE.ToUpper());
-                Window.Wait(() => window.Get(() => target.Text) == "Unconnected");
+                Window.Wait(() => window.Target == "Unconnected");
                 Assert.False(window.Get(() => update.Enabled));
 
                 device.Plug(Device.CE);
-                Window.Wait(() => window.Get(() => target.Text) == "CP60 CE");
+                Window.Wait(() => window.Target == "CP60 CE");
                 device.Unplug();
-                Window.Wait(() => window.Get(() => target.Text) == "Unconnected");
+                Window.Wait(() => window.Target == "Unconnected");
                 Assert.False(window.Get(() => update.Enabled));
             }
         }

@@ -44,7 +44,7 @@ namespace HPUpdateTool.Tests
         private static Window Connected()
         {
             Window window = new Window();
-            Window.Wait(() => window.Get(() => window.Control<Label>("targetLabel").Text) == "CP60 CE");
+            Window.Wait(() => window.Target == "CP60 CE");
             return window;
         }
 
@@ -178,7 +178,7 @@ namespace HPUpdateTool.Tests
                 Window.Wait(() => window.Status == "Transfer Complete");
 
                 device.Unplug();
-                Window.Wait(() => window.Get(() => window.Control<Label>("targetLabel").Text) == "Unconnected");
+                Window.Wait(() => window.Target == "Unconnected");
                 device.Plug(Device.TaurusCE);
                 Window.Wait(() => window.Status == "Transfer Complete");
                 Assert.Equal(File.ReadAllBytes(cab), File.ReadAllBytes(device.PathOf(@"\CAB\Default\Image.cab")));
@@ -186,9 +186,9 @@ namespace HPUpdateTool.Tests
 
                 window.Do(() => batch.Checked = false);
                 device.Unplug();
-                Window.Wait(() => window.Get(() => window.Control<Label>("targetLabel").Text) == "Unconnected");
+                Window.Wait(() => window.Target == "Unconnected");
                 device.Plug(Device.CE);
-                Window.Wait(() => window.Get(() => window.Control<Label>("targetLabel").Text) == "CP60 CE");
+                Window.Wait(() => window.Target == "CP60 CE");
                 Assert.Empty(device.Processes);
                 Assert.True(window.Get(() => window.Control<Button>("imageUpdate_button").Enabled));
             }

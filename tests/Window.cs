@@ -82,6 +82,11 @@ namespace HPUpdateTool.Tests
             get { return Get(() => Control<Label>("update_label").Text); }
         }
 
+        public string Target
+        {
+            get { return Get(() => Control<Label>("targetLabel").Text); }
+        }
+
         /// <summary>
         /// Waits for the next window other than Form1, hands it to answer on the UI thread and returns
         /// what answer returns.
