@@ -264,7 +264,8 @@ namespace HPUpdateTool
         private void UpdatePartition()
         {
             // Stops the tick from changing the UI or starting another batch update during a
-            // transfer. ChangeTransferName or a failed FileCopy turns it back on.
+            // transfer. ChangeTransferName turns it back on when the transfer ends, and each early
+            // return below as it refuses.
             timer1.Enabled = false;
             update_label.Text = "Start update file...";
             
@@ -275,6 +276,7 @@ namespace HPUpdateTool
                 MessageBox.Show("Please choose image file");
                 update_label.Text = "";
                 imageUpdate_button.Enabled = true;
+                timer1.Enabled = true;
                 return;
             }
 
@@ -282,6 +284,7 @@ namespace HPUpdateTool
                 MessageBox.Show("Please check the file");
                 update_label.Text = "";
                 imageUpdate_button.Enabled = true;
+                timer1.Enabled = true;
                 return;
             }
             if (png_checkBox.Checked && png_textBox.Text == "")
@@ -289,6 +292,7 @@ namespace HPUpdateTool
                 MessageBox.Show("Please choose file");
                 update_label.Text = "";
                 imageUpdate_button.Enabled = true;
+                timer1.Enabled = true;
                 return;
             }
 
@@ -299,6 +303,7 @@ namespace HPUpdateTool
                 rapi.RapiDisconnect();
                 update_label.Text = "";
                 imageUpdate_button.Enabled = true;
+                timer1.Enabled = true;
                 return;
             }
 
@@ -321,6 +326,8 @@ namespace HPUpdateTool
             EnableUI(false);
 
             fileTotalSize = 0;
+            TransferNum = 0;
+            fileArray.Clear();
             transThread = new Thread(TransFile);
             transThread.Start();
         }
@@ -642,12 +649,13 @@ namespace HPUpdateTool
             {
                 fileArray.Add(s);
             }
-            // Only the first call to get here starts the chain. onceBool goes back to false in
-            // ChangeTransferName when a transfer ends.
-            if (!onceBool)
+            // Only the call for the top folder starts the chain, once every file below it is listed.
+            // onceBool is set before the chain starts and goes back to false in ChangeTransferName
+            // when a transfer ends.
+            if (!onceBool && filePath == sUnzipPath)
             {
-                TransferFile(destFilePath);
                 onceBool = true;
+                TransferFile(destFilePath);
             }
         }
 
@@ -715,6 +723,8 @@ namespace HPUpdateTool
                 timer1.Enabled = true;
                 onceBool = false;
                 update_progressBar.Value = 0;
+                rapi.RapiProcess("Unlock.exe", "UNMOUNT CAB");
+                rapi.RapiDisconnect();
                 if (!bBatchMode)
                 {
                     EnableUI(true);
@@ -734,8 +744,8 @@ namespace HPUpdateTool
             fileReadStream = new FileStream(fileFullPath, FileMode.Open, FileAccess.Read);
             fileHandle = rapi.RapiCreateFile(destFullPath,3,1);
             // (IntPtr)(-1) is INVALID_HANDLE_VALUE. On failure the destination is deleted and the
-            // create is tried once more. If that also fails, TransferNum is not advanced, so the
-            // chain stops here.
+            // create is tried once more. If that also fails, the chain stops here and the transfer
+            // ends as "Transfer Fail". UpdatePartition clears the list and index of the next one.
             if (fileHandle == (IntPtr)(-1))
             {
                 rapi.RapiCloseHandle(fileHandle);
@@ -745,7 +755,9 @@ namespace HPUpdateTool
                 {
                     rapi.RapiCloseHandle(fileHandle);
                     MessageBox.Show("Can't copy file");
-                    timer1.Enabled = true;
+                    fileReadStream.Close();
+                    DeleteTempFile(sUnzipPath);
+                    Invoke(new InvokeFileName(ChangeTransferName), "Transfer Fail");
                     return;
                 }
 

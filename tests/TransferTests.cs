@@ -25,7 +25,7 @@ namespace HPUpdateTool.Tests
 
         /// <summary>
         /// A zip package whose Version.xml names the version, with an AutoLoader.exe, its own
-        /// background and a driver.
+        /// background, a driver and an empty folder.
         /// </summary>
         private static string Package(Device device, string name, string version)
         {
@@ -37,6 +37,7 @@ namespace HPUpdateTool.Tests
                     using (StreamWriter writer = new StreamWriter(zip.CreateEntry(file).Open()))
                         writer.Write(file == "Version.xml" ? "<HP><version>" + version + "</version></HP>" : file);
                 }
+                zip.CreateEntry("Fonts/");
             }
             return path;
         }
@@ -132,7 +133,8 @@ namespace HPUpdateTool.Tests
         }
 
         /// <summary>
-        /// Each mistake shows its message, sends nothing and leaves Update to be pressed again.
+        /// Each mistake shows its message, sends nothing and leaves Update to be pressed again, and
+        /// the device is still followed.
         /// </summary>
         [Fact]
         public void RefusesMistakes()
@@ -158,6 +160,31 @@ namespace HPUpdateTool.Tests
                 string cab = PcFile(device, "Image.cab", Bytes(10, 1));
                 device.Unplug();
                 refused(() => { window.Control<TextBox>("image_textBox").Text = cab; png.Checked = false; }, "Can't connect target");
+                Window.Wait(() => window.Target == "Unconnected");
+            }
+        }
+
+        /// <summary>
+        /// A file the device cannot create ends the transfer as failed, and the next update sends
+        /// afresh.
+        /// </summary>
+        [Fact]
+        public void ReportsFailedCopy()
+        {
+            using (Device device = new Device())
+            using (Window window = Connected())
+            {
+                string cab = PcFile(device, "Image.cab", Bytes(1000, 1));
+                Directory.CreateDirectory(device.PathOf(@"\CAB\Default\Image.cab"));
+                window.Update(cab, "");
+                Assert.Equal("Can't copy file", window.MessageBox());
+                Window.Wait(() => window.Status == "Transfer Fail");
+                Assert.True(window.Get(() => window.Control<Button>("imageUpdate_button").Enabled));
+
+                Directory.Delete(device.PathOf(@"\CAB\Default\Image.cab"));
+                window.Update(cab, "");
+                Complete(window);
+                Assert.Equal(File.ReadAllBytes(cab), File.ReadAllBytes(device.PathOf(@"\CAB\Default\Image.cab")));
             }
         }
 
