@@ -7,7 +7,6 @@ using System.Threading;
 using System.Windows.Forms;
 using System.Diagnostics;
 using System.Xml;
-using HPUpdateTool;
 using Microsoft.Win32;
 
 namespace HPUpdateTool
@@ -80,7 +79,7 @@ namespace HPUpdateTool
 
         private void ShowVersion()
         {
-            sVersion = FileVersionInfo.GetVersionInfo(Assembly.GetExecutingAssembly().Location).FileVersion.ToString();
+            sVersion = FileVersionInfo.GetVersionInfo(Assembly.GetExecutingAssembly().Location).FileVersion;
             versionLabel.Text = "version : " + sVersion;
         }
 
@@ -209,8 +208,7 @@ namespace HPUpdateTool
             rapi.RapiRegGetValue(rdlm, "Platform", 0, ref iValType, szType, ref iLen);
             // The value comes back as UTF-16 padded with zero bytes. Trimming '\0' leaves only the
             // text, at most 128 characters from the 256-byte buffer.
-            string strValType = System.Text.Encoding.Unicode.GetString(szType);
-            platform = strValType.Trim(new Char[] { '\0' });
+            platform = System.Text.Encoding.Unicode.GetString(szType).Trim(new Char[] { '\0' });
             if (platform == "{8786CEC0-7256-413A-BAA3-39B5F435A826}")
             {
                 //should be MOBILE but double check that its not a CE target by reading HW platform name
@@ -221,8 +219,7 @@ namespace HPUpdateTool
                 string strValType2 = "";
                 rapi.RapiRegOpenKey(hklm, @"Ident", out rdident);
                 rapi.RapiRegGetValue(rdident, "OrigName", 0, ref iValType2, szType2, ref iLen2);
-                string strValType3 = System.Text.Encoding.Unicode.GetString(szType2);
-                strValType2 = strValType3.Trim(new Char[] { '\0' });
+                strValType2 = System.Text.Encoding.Unicode.GetString(szType2).Trim(new Char[] { '\0' });
                 // Only an OrigName of exactly "CP60" is MOBILE_TARGET. Every other name on this
                 // platform, including an empty one, counts as TAURUS_MOBILE.
                 if (strValType2 == @"CP60")
@@ -586,7 +583,7 @@ namespace HPUpdateTool
 
             tempDi = Directory.CreateDirectory(tempPath + "T~" + Path.GetFileNameWithoutExtension(filePath));
             
-            UnZip tmpZip = new UnZip(temp, tempDi.FullName);
+            new UnZip(temp, tempDi.FullName);
             
             File.Delete(temp);
             return tempPath + "T~" + Path.GetFileNameWithoutExtension(filePath);
@@ -763,7 +760,7 @@ namespace HPUpdateTool
 
             }
 
-            fileSize = (int)fileReadStream.Length;
+            fileSize = fileReadStream.Length;
             if (fileSize > BUFFER_SIZE)
             {
                 buffer = new byte[BUFFER_SIZE];
