@@ -20,8 +20,8 @@ namespace HPUpdateTool
         private const int UNKNOW_TARGET = 0;
         private const int CE_TARGET = 2;
         private const int MOBILE_TARGET = 3;
-        private const int TAURUS_CE = 151;
-        private const int TAURUS_MOBILE = 38656;
+        private const int TAURUS_CE = 0x97;
+        private const int TAURUS_MOBILE = 0x9700;
         /// <summary>
         /// 409,600 bytes per read and per device write.
         /// </summary>
@@ -46,8 +46,8 @@ namespace HPUpdateTool
         /// <summary>
         /// The last state timer1_Tick acted on.
         /// </summary>
-        private int tempType = 0;
-        private int iConnectState = 0;
+        private int tempType = UNKNOW_TARGET;
+        private int iConnectState = UNKNOW_TARGET;
         private bool onceBool = false;
         /// <summary>
         /// Index in fileArray of the next file to send.
@@ -454,7 +454,7 @@ namespace HPUpdateTool
         /// </summary>
         private int CheckImage(string sPath)
         {
-            int type = 0;
+            int type = UNKNOW_TARGET;
             if (System.IO.File.Exists(sPath + @"\Version.xml"))
             {
                 //新版HP Driver, Image為.cab(Contain dll, mui, htm, ...), Version為.xml
