@@ -59,7 +59,7 @@ namespace HPUpdateTool
         private long fileSize = 0;
         private IntPtr fileHandle;
         private bool bCancel = false;
-        private int transferNumner = 0;
+        private int transferNumber = 0;
         private long fileRead = 0;
 
         public Form1()
@@ -790,7 +790,7 @@ namespace HPUpdateTool
                 {
                     numBytesRead = fileReadStream.EndRead(ar);
                 }
-                rapi.RapiWriteFile(fileHandle, buffer, buffer.Length, ref transferNumner);
+                rapi.RapiWriteFile(fileHandle, buffer, buffer.Length, ref transferNumber);
                 fileRead += numBytesRead;
                 readPosition += numBytesRead;
 
